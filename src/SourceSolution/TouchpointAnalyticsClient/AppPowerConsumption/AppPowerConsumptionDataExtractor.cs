@@ -1,4 +1,5 @@
 using IXVEVO.TouchpointAnalyticsClient.Commons.Configuration;
+using IXVEVO.TouchpointAnalyticsClient.Commons.Enumerations;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Helpers.Process;
 using IXVEVO.TouchpointAnalyticsClient.Commons.LogWrapper;
 using IXVEVO.TouchpointAnalyticsClient.Commons.NativePackage;
