@@ -87,6 +87,19 @@ namespace IXVEVO.TouchpointAnalyticsClient.Tests
         }
 
         [Fact]
+        public void CollectsNothingAndKeepsNoDateWhenTheReportCannotBeParsed()
+        {
+            WriteReport(
+                Instance(Today.AddDays(-2), 3600, 0, App(Explorer, 500), Brightness("70", 3000)),
+                Instance(Today.AddDays(-1), 3600, 0, App(Explorer, 300), "<BrightnessData DurationSec=\"3000\"/>"));
+
+            Run();
+
+            Assert.Empty(_collected);
+            Assert.False(File.Exists(Path.Combine(ProviderFolder, "ReportGenerated.dat")));
+        }
+
+        [Fact]
         public void KeepsTheTenAppsWithMostPowerAndTheFiveBrightnessLevelsHeldLongestPerDay()
         {
             DateTime day = Today.AddDays(-1);

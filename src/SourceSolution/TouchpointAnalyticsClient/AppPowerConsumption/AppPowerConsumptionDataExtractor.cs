@@ -377,6 +377,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.AppPowerConsumption
             {
                 _log?.Error("Exception occurred in ParseAppPowerConsumptionReport(). Exception :: " + ex.Message);
                 _eventLog?.LogWindowsEventError("Exception occurred in ParseAppPowerConsumptionReport().  Exception :: " + ex.Message, WindowsEventCodes.PERFORMANCE_APPPOWERCONSUMPTION_EXCEPTION);
+                throw;
             }
         }
 
