@@ -62,7 +62,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.AppPowerConsumption
             DateLastReport = null;
             DateTodayNow = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);
 
-            _appPowerConsumptionOutputDir = new DirectoryInfo(Path.Combine(AdditionalDataFolder));
+            _appPowerConsumptionOutputDir = new DirectoryInfo(AdditionalDataFolder);
 
         }
 
@@ -171,8 +171,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.AppPowerConsumption
             }
             catch (Exception ex)
             {
-                _log?.Error("Method Failure. ExtractData(). Exception - " + ex.Message.ToString());
-                _eventLog?.LogWindowsEventError("Method Failure. ExtractData(). Exception - " + ex.Message.ToString(), WindowsEventCodes.PERFORMANCE_APPPOWERCONSUMPTION_EXCEPTION);
+                _log?.Error("Method Failure. ExtractData(). Exception - " + ex.Message);
+                _eventLog?.LogWindowsEventError("Method Failure. ExtractData(). Exception - " + ex.Message, WindowsEventCodes.PERFORMANCE_APPPOWERCONSUMPTION_EXCEPTION);
                 retValue = false;
             }
 
@@ -785,7 +785,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.AppPowerConsumption
             try
             {
                 string AppPath = filePath.FromDevicePath();
-                if (System.IO.File.Exists(AppPath))
+                if (File.Exists(AppPath))
                 {
                     var versionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(AppPath);
                     ret = versionInfo.FileDescription;
